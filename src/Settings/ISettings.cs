@@ -1,0 +1,13 @@
+using System;
+
+namespace db_client_new.Settings
+{
+    /// <summary>
+    /// Named values with a fallback returned when the key is absent.
+    /// </summary>
+    public interface ISettings
+    {
+        int getIntValue(String key,int defautValue);
+        String getStringValue(String key, String defaultValue);
+    }
+}
