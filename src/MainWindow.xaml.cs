@@ -1,4 +1,5 @@
 using db_client_new.Essentials;
+using db_client_new.Settings;
 using db_client_new.Windows;
 using System;
 using System.Collections.Generic;
@@ -212,16 +213,20 @@ namespace db_client_new
 
         /// <summary>
         /// The Controller is created here, after InitializeComponent, so the handlers that use it
-        /// only fire once it exists; the add, edit and delete buttons start hidden.
+        /// only fire once it exists; the add, edit and delete buttons stay hidden unless the
+        /// settings file gives the editor's access.
         /// </summary>
         private void Window_Initialized(object sender, EventArgs e)
         {
             Model m = Model.newInstance(this);
             c = Controller.newInstance(this,m);
             c.connect();
-            b_add.Visibility = Visibility.Hidden;
-            b_edit.Visibility = Visibility.Hidden;
-            b_delete.Visibility = Visibility.Hidden;
+            if (FileSettings.newInstance(ProgramSettings.APP_SETTINGS).getIntValue("access", ProgramSettings.APP_FOR_ALL_USER) != ProgramSettings.APP_FOR_EDITOR)
+            {
+                b_add.Visibility = Visibility.Hidden;
+                b_edit.Visibility = Visibility.Hidden;
+                b_delete.Visibility = Visibility.Hidden;
+            }
         }
     }
 }

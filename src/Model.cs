@@ -246,17 +246,17 @@ namespace db_client_new
 
         public void insertToCache(String jsonRecord)
         {
-            
+            cache.insertToCache(jsonRecord);
         }
 
         public void updateCache(String jsonRecord)
         {
-            
+            cache.updateCache(jsonRecord);
         }
 
         public void deleteFromCache(String jsonRecord)
         {
-
+            cache.deleteFromCache(((Record)JsonConvert.DeserializeObject(jsonRecord, typeof(Record))).Id);
         }
 
         

@@ -228,6 +228,8 @@ namespace db_client_new.ClientModules
         /// </summary>
         public void clientLoop(Object o)
         {
+            // The connection this loop was started for; connect may since have opened a newer one.
+            TcpClient tcpClient = (TcpClient)o;
             NetworkStream networkStream = null;
             StreamReader streamReader = null;
             StreamWriter streamWriter = null;
@@ -252,6 +254,7 @@ namespace db_client_new.ClientModules
                         if (!tcpClient.Client.IsConnected())
                         {
                             fireOnLoseConnect(currentCommand);
+                            return;
                         }
                     }
                     if (allowReadCommand && clientCommands.Count > 0)
@@ -348,6 +351,7 @@ namespace db_client_new.ClientModules
                                             if (serveransewer > 0)
                                             {
                                                 v.showInfoMessage("Запись добавлена");
+                                                m.insertToCache(JsonConvert.SerializeObject(currentCommand.Obj));
                                             }
                                             else
                                             {
@@ -377,6 +381,7 @@ namespace db_client_new.ClientModules
                                             if (serveransewer > 0)
                                             {
                                                 v.showInfoMessage("Запись обновлена");
+                                                m.updateCache(JsonConvert.SerializeObject(currentCommand.Obj));
                                                 // The local buffer is updated only after the server
                                                 // confirms, using the record kept in Obj.
                                                 m.updateRecordFromBuffer((Record)currentCommand.Obj);
@@ -409,6 +414,7 @@ namespace db_client_new.ClientModules
                                             if (serveransewer > 0)
                                             {
                                                 v.showInfoMessage("Запись удалена");
+                                                m.deleteFromCache(JsonConvert.SerializeObject(currentCommand.Obj));
                                                 m.deleteRecordFromBuffer((Record)currentCommand.Obj);
                                             }
                                             else

@@ -19,7 +19,7 @@ namespace db_client_new.Windows
             else return null;
         }
 
-        public static Record ShowAddRecord(IView v) {
+        public static Record ShowAddRecord(this IView v) {
             RecordEditWindow window = new RecordEditWindow(v);
             if (window.ShowDialog() == true) {
                 return window.getRecord();

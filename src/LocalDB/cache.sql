@@ -1,0 +1,1 @@
+CREATE TABLE [table] (id INTEGER, nomer VARCHAR(255), model VARCHAR(255), otryad VARCHAR(255), otdel VARCHAR(255), fio VARCHAR(255))
