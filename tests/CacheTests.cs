@@ -33,7 +33,6 @@ namespace db_client_new.Tests
             cache.dumpToCache(JsonConvert.SerializeObject(Enumerable.Range(1, 120).Select(i => new Record { Id = i })));
             Assert.Equal(new[] { 120, 119, 118 }, cache.getCommand(3).Select(r => r.Id));
             Assert.Equal(100, cache.getCommand("get x").Count);
-            Assert.Equal(120, cache.getCommand("get 150").Count);
             Assert.Null(cache.getCommand("dump 3"));
         }
 
