@@ -34,10 +34,14 @@ namespace db_client_new.Tests
 
         public void Dispose()
         {
-            Queue<Command> queue = (Queue<Command>)typeof(Client).GetField("clientCommands", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Wait.For(() => queue.Count == 0);
+            Wait.For(() => queue().Count == 0);
             server.Stop();
             disconnect();
+        }
+
+        private static Queue<Command> queue()
+        {
+            return (Queue<Command>)typeof(Client).GetField("clientCommands", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         private void insert(params string[] nomers)
@@ -86,6 +90,18 @@ namespace db_client_new.Tests
             Assert.Equal(new[] { 3, 2, 1 }, m.Tables[0].Select(r => r.Id));
             Assert.Equal(new[] { "AB1", "ab3" }, m.Tables[1].Select(r => r.Nomer));
             Assert.Equal(new[] { 3, 2, 1 }, JsonConvert.DeserializeObject<List<Record>>(m.Dumps[0]).Select(r => r.Id));
+        }
+
+        [Fact]
+        public void Requests_AddedFromSeveralThreadsAtOnce_AreAllQueued()
+        {
+            // The window, the live search and the cache refresh each add requests from their own thread.
+            Client client = Client.newInstance(new IPEndPoint(IPAddress.Loopback, server.Port), new RecordingView(), new RecordingModel());
+            Thread[] threads = Enumerable.Range(0, 4).Select(t => new Thread(() => { for (int i = 0; i < 10000; i++) client.sendDelete(i); })).ToArray();
+            foreach (Thread thread in threads) thread.Start();
+            foreach (Thread thread in threads) thread.Join();
+            Assert.Equal(40000, queue().Count);
+            queue().Clear();
         }
 
         [Fact]

@@ -36,7 +36,7 @@ namespace db_client_new.Tests
         }
 
         [Fact]
-        public void ValidateRecord_StopsAtTheFirstFailingField_AndANonNumericIdOnlyWarns()
+        public void ValidateRecord_StopsAtTheFirstFailingField_AndRefusesANonNumericId()
         {
             RecordingView v = new RecordingView();
             Assert.Null(Controller.validateRecord(recordData("", new string('ф', 256), "1"), v));
@@ -47,10 +47,9 @@ namespace db_client_new.Tests
             Assert.Equal(new[] { "Номер не может быть пустым и длиннее 255 символов" }, v.Errors);
 
             v = new RecordingView();
-            Essentials.Record r = Controller.validateRecord(recordData("A1", "fio", "x"), v);
+            Assert.Null(Controller.validateRecord(recordData("A1", "fio", "x"), v));
             Assert.Equal(new[] { "Идентификатор должен быть числом" }, v.Errors);
-            Assert.Equal("A1", r.Nomer);
-            Assert.Equal(0, r.Id);
+            Assert.Equal(7, Controller.validateRecord(recordData("A1", "fio", "7"), v).Id);
         }
 
         [Fact]
@@ -76,7 +75,7 @@ namespace db_client_new.Tests
         public void FileSettings_ReadsKeyValueLines_GivesDefaults_AndCreatesAMissingFile()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllLines(file, new[] { "ip=127.0.0.1", "port=80", "cache_limit=many" });
+            File.WriteAllLines(file, new[] { "ip=127.0.0.1", "port=8080", "cache_limit=many", "port=80" });
             FileSettings settings = FileSettings.newInstance(file);
             Assert.Equal("127.0.0.1", settings.getStringValue("ip", "localhost"));
             Assert.Equal(80, settings.getIntValue("port", 1234));

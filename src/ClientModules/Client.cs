@@ -20,7 +20,7 @@ namespace db_client_new.ClientModules
     {
         /// <summary>
         /// Cleared by addCommand around Enqueue so the loop skips Peek while the queue is being
-        /// changed.
+        /// changed. The flag is no lock: every use of the queue also locks it.
         /// </summary>
         static bool allowReadCommand = true;
         static Queue<Command> clientCommands = new Queue<Command>();
@@ -99,7 +99,7 @@ namespace db_client_new.ClientModules
         public void addCommand(Command com)
         {
             allowReadCommand = false;
-            clientCommands.Enqueue(com);
+            lock (clientCommands) clientCommands.Enqueue(com);
             allowReadCommand = true;
         }
 
@@ -257,6 +257,7 @@ namespace db_client_new.ClientModules
                             return;
                         }
                     }
+                    lock (clientCommands)
                     if (allowReadCommand && clientCommands.Count > 0)
                     {
                         // Peek, not Dequeue: the command stays queued until its reply is handled,
@@ -446,7 +447,7 @@ namespace db_client_new.ClientModules
                         // Cleared before Dequeue so that a later lost-connection event does not
                         // report a command that has already been handled.
                         currentCommand = null;
-                        clientCommands.Dequeue();
+                        lock (clientCommands) clientCommands.Dequeue();
                     }
                 }
             }

@@ -67,8 +67,10 @@ namespace db_client_new.ClientModules
 
         public void start()
         {
-            // started is only set inside the loop, so two quick calls can both queue a loop.
+            // started is set before the loop is queued, so a second quick call queues none, and a
+            // stop before the loop begins holds.
             if (connect || started) return;
+            started = true;
             ThreadPool.QueueUserWorkItem(loop, client);
         }
 
@@ -79,12 +81,12 @@ namespace db_client_new.ClientModules
 
         private void loop(object o)
         {
-            started = true;
             while (!connect && started)
             {
                 fireOnConnect();
                 Ping ping = new Ping();
                 PingReply reply = ping.Send(client.getIPEndPoint().Address);
+                ping.Dispose();
                 int counterSleep = 0;
                 // Ping.Send is synchronous, so reply.Status cannot change here; this just waits up
                 // to 5 seconds (500 × 10 ms) on failure.

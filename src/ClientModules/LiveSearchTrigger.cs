@@ -52,9 +52,11 @@ namespace db_client_new.ClientModules
 
         public void trigger()
         {
-            // Calling again does not reset cycles, so the delay counts from the first trigger, not
-            // the last one.
+            // Calling again resets cycles, so the delay counts from the last trigger.
+            mutex.WaitOne();
             triggerOn = true;
+            cycles = 0;
+            mutex.ReleaseMutex();
         }
 
         public void triggerOff()

@@ -27,19 +27,18 @@ namespace db_client_new.Settings
                         List<string> l = parseLine(line);
                         if (l != null && l.Count > 0) {
                             if (l.Count == 1) {
-                                // Dictionary.Add throws on a duplicate key. A key listed twice in
-                                // the file makes construction fail.
-                                set.Add(l[0], "");
+                                // A key listed twice in the file takes its last value.
+                                set[l[0]] = "";
                             }
                             else if (l.Count == 2) {
-                                set.Add(l[0], l[1]);
+                                set[l[0]] = l[1];
                             }
                         }
                     }
                 }
             }
             else {
-                try { File.Create(fileName); }
+                try { File.Create(fileName).Dispose(); }
                 catch (Exception e2) { }
             }
         }

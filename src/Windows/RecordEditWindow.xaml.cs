@@ -63,11 +63,14 @@ namespace db_client_new.Windows
 
         private void b_ok_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = true;
+            // The window stays open on a failed check, keeping the record being edited and its id.
+            Record edited = record;
             fillRecordFromForm();
             if (record!=null) {
+                this.DialogResult = true;
                 this.Close();
             }
+            else record = edited;
         }
 
         private void b_cancel_Click(object sender, RoutedEventArgs e)
