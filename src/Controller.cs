@@ -113,8 +113,7 @@ namespace db_client_new
                 return null;
             }
             r.Otryad = data[P_OTRYAD];
-            // A missing id leaves 0. A non-numeric id shows a message and returns null, as a
-            // record with id 0 would edit or delete the wrong row.
+            // A missing id leaves 0. A non-numeric id shows a message and returns null.
             if (data.ContainsKey(P_ID)) {
                 try {
                     int id = int.Parse(data[P_ID]);

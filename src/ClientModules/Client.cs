@@ -20,7 +20,7 @@ namespace db_client_new.ClientModules
     {
         /// <summary>
         /// Cleared by addCommand around Enqueue so the loop skips Peek while the queue is being
-        /// changed. The flag is no lock: every use of the queue also locks it.
+        /// changed. Every use of the queue also locks it.
         /// </summary>
         static bool allowReadCommand = true;
         static Queue<Command> clientCommands = new Queue<Command>();
