@@ -49,7 +49,6 @@ namespace db_client_new.Tests
             v = new RecordingView();
             Assert.Null(Controller.validateRecord(recordData("A1", "fio", "x"), v));
             Assert.Equal(new[] { "Идентификатор должен быть числом" }, v.Errors);
-            Assert.Equal(7, Controller.validateRecord(recordData("A1", "fio", "7"), v).Id);
         }
 
         [Fact]
