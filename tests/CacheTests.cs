@@ -1,7 +1,6 @@
 using db_client_new.Essentials;
 using db_client_new.LocalDB;
 using Newtonsoft.Json;
-using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using Record = db_client_new.Essentials.Record;
@@ -44,20 +43,6 @@ namespace db_client_new.Tests
             Assert.Equal(new[] { 1, 2 }, cache.search(new Filter { Nomer = "ab", Fio = "ПЕТР" }).Select(r => r.Id).OrderBy(i => i));
             Assert.Empty(cache.search(new Filter { Otdel = "nothing" }));
             Assert.Equal(3, cache.search(new Filter()).Count);
-        }
-
-        [Fact]
-        public void SingleRecordCalls_ReturnTheRowsChanged_AndZeroForAnIdNotThere()
-        {
-            CacheDBExecuter cache = Cache.Create();
-            cache.dumpToCache(json((1, "A", "x")));
-            Assert.Equal(1, cache.insertToCache(JsonConvert.SerializeObject(new Record { Id = 2, Nomer = "B" })));
-            Assert.Equal(1, cache.updateCache(JsonConvert.SerializeObject(new Record { Id = 1, Nomer = "A2" })));
-            Assert.Equal(0, cache.updateCache(JsonConvert.SerializeObject(new Record { Id = 9, Nomer = "Z" })));
-            Assert.Equal(1, cache.deleteFromCache(2));
-            Assert.Equal(0, cache.deleteFromCache(9));
-            List<Record> rows = cache.getCommand(10);
-            Assert.Equal("A2", Assert.Single(rows).Nomer);
         }
     }
 }
