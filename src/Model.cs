@@ -43,7 +43,7 @@ namespace db_client_new
         private Model(IView v)
         {
             this.v = v;
-            settings = FileSettings.newInstance("settings.cfg");
+            settings = FileSettings.newInstance(ProgramSettings.APP_SETTINGS);
             IPAddress ip = IPAddress.Parse(settings.getStringValue("ip","127.0.0.1"));
             int port = settings.getIntValue("port",1234);
             IPEndPoint endP = new IPEndPoint(ip,port);
@@ -53,7 +53,7 @@ namespace db_client_new
             connectManager.onConnected += new ConnectManager.OnConnectedEvent(connectManager_onConnected); 
             connectManager.onDisconnected += connectManager_onDisconnected;
             // Requests the 100 most recent records at startup.
-            client.sendGetLast(100, 5000);
+            client.sendGetLast(ProgramSettings.MAX_RECORDS, 5000);
             // A 500 value is passed to the live search trigger, setting the pause it waits before
             // searching.
             liveSearchTrigger = LiveSearchTrigger.newInstance(500);
@@ -61,7 +61,7 @@ namespace db_client_new
             liveSearchTrigger.start();
             ConnectionInfo info = new ConnectionInfo();
             info.Provider = "Microsoft.ACE.OLEDB.12.0";
-            info.FileName = "cache";
+            info.FileName = ProgramSettings.CACHE_DB;
             info.Options = "Persist Security Info=False";
             cache = CacheDBExecuter.newInstance(info);
             Authonomy = false;
@@ -86,7 +86,7 @@ namespace db_client_new
             }
             else
             {
-                getLastRecords(100);
+                getLastRecords(ProgramSettings.MAX_RECORDS);
             }
         }
 

@@ -133,14 +133,14 @@ namespace db_client_new.ClientModules
         public void sendDump(int limit)
         {
             addCommand(new Command(
-                                    6,
+                                    ProgramSettings.COM_CODE_DUMP,
                                     "dump " + limit));
         }
 
         public void sendDump(int limit, int lifeTime)
         {
             addCommand(new Command(
-                                    6,
+                                    ProgramSettings.COM_CODE_DUMP,
                                     "dump " + limit,
                                     lifeTime));
         }
@@ -151,7 +151,7 @@ namespace db_client_new.ClientModules
             // one argument even though it contains spaces.
             string str = JsonConvert.SerializeObject(filter);
             addCommand(new Command(
-                                    1,
+                                    ProgramSettings.COM_CODE_SEARCH,
                                     "search `" + str + "`"));
         }
 
@@ -159,7 +159,7 @@ namespace db_client_new.ClientModules
         {
             string str = JsonConvert.SerializeObject(filter);
             addCommand(new Command(
-                                    1,
+                                    ProgramSettings.COM_CODE_SEARCH,
                                     "search `" + str + "`",
                                     lifeTime));
         }
@@ -171,7 +171,7 @@ namespace db_client_new.ClientModules
         {
             string str = JsonConvert.SerializeObject(r);
             addCommand(new Command(
-                                    2,
+                                    ProgramSettings.COM_CODE_INSERT,
                                     "insert `" + str + "`",
                                     Command.STANDART_LIFETIME,
                                     r));
@@ -181,7 +181,7 @@ namespace db_client_new.ClientModules
         {
             string str = JsonConvert.SerializeObject(r);
             addCommand(new Command(
-                                    3,
+                                    ProgramSettings.COM_CODE_UPDATE,
                                     "update `" + str + "`",
                                     Command.STANDART_LIFETIME,
                                     r));
@@ -190,14 +190,14 @@ namespace db_client_new.ClientModules
         public void sendDelete(int id)
         {
             addCommand(new Command(
-                                    4,
+                                    ProgramSettings.COM_CODE_DELETE,
                                     "delete " + id));
         }
 
         public void sendDelete(Record r)
         {
             addCommand(new Command(
-                                    4,
+                                    ProgramSettings.COM_CODE_DELETE,
                                     "delete " + r.Id,
                                     Command.STANDART_LIFETIME,
                                     r));
@@ -209,14 +209,14 @@ namespace db_client_new.ClientModules
         public void sendGetLast(int limit)
         {
             addCommand(new Command(
-                                    5,
+                                    ProgramSettings.COM_CODE_LAST,
                                     "get " + limit));
         }
 
         public void sendGetLast(int limit, int lifeTime)
         {
             addCommand(new Command(
-                                    5,
+                                    ProgramSettings.COM_CODE_LAST,
                                     "get " + limit,
                                     lifeTime));
         }
@@ -272,7 +272,7 @@ namespace db_client_new.ClientModules
                         switch (currentCommand.Code)
                         {
                             //search
-                            case 1:
+                            case ProgramSettings.COM_CODE_SEARCH:
                                 {
                                     // An expired command is not sent at all; the break still falls
                                     // through to the Dequeue below, so it is dropped.
@@ -296,7 +296,7 @@ namespace db_client_new.ClientModules
                                     break;
                                 }
                             //get
-                            case 5:
+                            case ProgramSettings.COM_CODE_LAST:
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
@@ -317,7 +317,7 @@ namespace db_client_new.ClientModules
                                     break;
                                 }
                             //dump
-                            case 6:
+                            case ProgramSettings.COM_CODE_DUMP:
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
@@ -334,7 +334,7 @@ namespace db_client_new.ClientModules
                                     break;
                                 }
                             //insert
-                            case 2:
+                            case ProgramSettings.COM_CODE_INSERT:
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
@@ -369,7 +369,7 @@ namespace db_client_new.ClientModules
                                     break;
                                 }
                             //update
-                            case 3:
+                            case ProgramSettings.COM_CODE_UPDATE:
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
@@ -402,7 +402,7 @@ namespace db_client_new.ClientModules
                                     break;
                                 }
                             //delete
-                            case 4:
+                            case ProgramSettings.COM_CODE_DELETE:
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);

@@ -30,7 +30,7 @@ namespace db_client_new.LocalDB
             // non-numeric limit falls back to 100, so "get" and "get x" both read 100 records.
             if (cm.getCommand().Equals("get"))
             {
-                int limit = 100;
+                int limit = ProgramSettings.MAX_RECORDS;
                 if (cm.getArguments().Count > 0)
                 {
                     try
