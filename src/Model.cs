@@ -256,7 +256,7 @@ namespace db_client_new
 
         public void deleteFromCache(String jsonRecord)
         {
-            cache.deleteFromCache(((Record)JsonConvert.DeserializeObject(jsonRecord, typeof(Record))).Id);
+            cache.deleteFromCache(JsonConvert.DeserializeObject<Record>(jsonRecord).Id);
         }
 
         

@@ -283,10 +283,7 @@ namespace db_client_new.ClientModules
                                     // as it was.
                                     try
                                     {
-                                        List<Record> listRecords = (List<Record>)JsonConvert.
-                                                     DeserializeObject(
-                                                     serverAnswer3,
-                                                     typeof(List<Record>));
+                                        List<Record> listRecords = JsonConvert.DeserializeObject<List<Record>>(serverAnswer3);
                                         m.fillViewTable(listRecords);
                                     }
                                     catch (Exception exc)
@@ -303,10 +300,7 @@ namespace db_client_new.ClientModules
                                     string serverAnswer3 = streamReader.ReadLine();
                                     try
                                     {
-                                        List<Record> listRecords = (List<Record>)JsonConvert.
-                                                     DeserializeObject(
-                                                     serverAnswer3,
-                                                     typeof(List<Record>));
+                                        List<Record> listRecords = JsonConvert.DeserializeObject<List<Record>>(serverAnswer3);
                                         m.fillViewTable(listRecords);
 
                                     }

@@ -58,9 +58,7 @@ namespace db_client_new.LocalDB
         {
             try
             {
-                List<Record> l = (List<Record>)JsonConvert.DeserializeObject(
-                                             jsonRecords,
-                                             typeof(List<Record>));
+                List<Record> l = JsonConvert.DeserializeObject<List<Record>>(jsonRecords);
                 // The cache is cleared only after the JSON has parsed, so bad input leaves the old
                 // contents; a failed insert after clear leaves it empty.
                 db.clear();
@@ -78,9 +76,7 @@ namespace db_client_new.LocalDB
         {
             try
             {
-                Record r = (Record)JsonConvert.DeserializeObject(
-                                             jsonRecord,
-                                             typeof(Record));
+                Record r = JsonConvert.DeserializeObject<Record>(jsonRecord);
 
                 int res = db.insertRecord(r);
                 return res;
@@ -97,9 +93,7 @@ namespace db_client_new.LocalDB
         {
             try
             {
-                Record r = (Record)JsonConvert.DeserializeObject(
-                                             jsonRecord,
-                                             typeof(Record));
+                Record r = JsonConvert.DeserializeObject<Record>(jsonRecord);
 
                 int res = db.updateRecord(r);
                 return res;
