@@ -116,8 +116,7 @@ namespace db_client_new
             // A missing id leaves 0. A non-numeric id shows a message and returns null.
             if (data.ContainsKey(P_ID)) {
                 try {
-                    int id = int.Parse(data[P_ID]);
-                    r.Id = id;
+                    r.Id = int.Parse(data[P_ID]);
                 }
                 catch (Exception e1) {
                     v.showErrorMessage("Идентификатор должен быть числом");

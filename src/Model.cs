@@ -46,8 +46,7 @@ namespace db_client_new
             settings = FileSettings.newInstance(ProgramSettings.APP_SETTINGS);
             IPAddress ip = IPAddress.Parse(settings.getStringValue("ip","127.0.0.1"));
             int port = settings.getIntValue("port",1234);
-            IPEndPoint endP = new IPEndPoint(ip,port);
-            client = Client.newInstance(endP, v,this);
+            client = Client.newInstance(new IPEndPoint(ip,port), v,this);
             connectManager = ConnectManager.newInstance(client);
             connectManager.onConnect += new ConnectManager.OnConnect(connectManager_onConnect);
             connectManager.onConnected += new ConnectManager.OnConnectedEvent(connectManager_onConnected); 
@@ -141,8 +140,7 @@ namespace db_client_new
         {
             if (Authonomy)
             {
-                List<Record> result = cache.search(filter);
-                fillViewTable(result);
+                fillViewTable(cache.search(filter));
             }
             else
             {
@@ -154,8 +152,7 @@ namespace db_client_new
         {
             if (Authonomy)
             {
-                List<Record> result = cache.getCommand(limit);
-                fillViewTable(result);
+                fillViewTable(cache.getCommand(limit));
             }
             else
             {

@@ -149,18 +149,16 @@ namespace db_client_new.ClientModules
         {
             // The JSON is wrapped in backticks so that CommandMatcher-style parsing takes it as
             // one argument even though it contains spaces.
-            string str = JsonConvert.SerializeObject(filter);
             addCommand(new Command(
                                     ProgramSettings.COM_CODE_SEARCH,
-                                    "search `" + str + "`"));
+                                    "search `" + JsonConvert.SerializeObject(filter) + "`"));
         }
 
         public void sendSearch(Filter filter, int lifeTime)
         {
-            string str = JsonConvert.SerializeObject(filter);
             addCommand(new Command(
                                     ProgramSettings.COM_CODE_SEARCH,
-                                    "search `" + str + "`",
+                                    "search `" + JsonConvert.SerializeObject(filter) + "`",
                                     lifeTime));
         }
 
@@ -169,20 +167,18 @@ namespace db_client_new.ClientModules
         /// </summary>
         public void sendInsert(Record r)
         {
-            string str = JsonConvert.SerializeObject(r);
             addCommand(new Command(
                                     ProgramSettings.COM_CODE_INSERT,
-                                    "insert `" + str + "`",
+                                    "insert `" + JsonConvert.SerializeObject(r) + "`",
                                     Command.STANDART_LIFETIME,
                                     r));
         }
 
         public void sendUpdate(Record r)
         {
-            string str = JsonConvert.SerializeObject(r);
             addCommand(new Command(
                                     ProgramSettings.COM_CODE_UPDATE,
-                                    "update `" + str + "`",
+                                    "update `" + JsonConvert.SerializeObject(r) + "`",
                                     Command.STANDART_LIFETIME,
                                     r));
         }
@@ -283,8 +279,7 @@ namespace db_client_new.ClientModules
                                     // as it was.
                                     try
                                     {
-                                        List<Record> listRecords = JsonConvert.DeserializeObject<List<Record>>(serverAnswer3);
-                                        m.fillViewTable(listRecords);
+                                        m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer3));
                                     }
                                     catch (Exception exc)
                                     {
@@ -300,8 +295,7 @@ namespace db_client_new.ClientModules
                                     string serverAnswer3 = streamReader.ReadLine();
                                     try
                                     {
-                                        List<Record> listRecords = JsonConvert.DeserializeObject<List<Record>>(serverAnswer3);
-                                        m.fillViewTable(listRecords);
+                                        m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer3));
 
                                     }
                                     catch (Exception exc)
@@ -340,10 +334,9 @@ namespace db_client_new.ClientModules
                                     { 
                                         try
                                         {
-                                            int serveransewer = int.Parse(serverAnswer4);
                                             // The server answers with a count of affected rows;
                                             // anything above 0 means success.
-                                            if (serveransewer > 0)
+                                            if (int.Parse(serverAnswer4) > 0)
                                             {
                                                 v.showInfoMessage("Запись добавлена");
                                                 m.insertToCache(JsonConvert.SerializeObject(currentCommand.Obj));
@@ -372,8 +365,7 @@ namespace db_client_new.ClientModules
                                     {
                                         try
                                         {
-                                            int serveransewer = int.Parse(serverAnswer4);
-                                            if (serveransewer > 0)
+                                            if (int.Parse(serverAnswer4) > 0)
                                             {
                                                 v.showInfoMessage("Запись обновлена");
                                                 m.updateCache(JsonConvert.SerializeObject(currentCommand.Obj));
@@ -405,8 +397,7 @@ namespace db_client_new.ClientModules
                                     {
                                         try
                                         {
-                                            int serveransewer = int.Parse(serverAnswer4);
-                                            if (serveransewer > 0)
+                                            if (int.Parse(serverAnswer4) > 0)
                                             {
                                                 v.showInfoMessage("Запись удалена");
                                                 m.deleteFromCache(JsonConvert.SerializeObject(currentCommand.Obj));

@@ -62,8 +62,7 @@ namespace db_client_new.LocalDB
                 // The cache is cleared only after the JSON has parsed, so bad input leaves the old
                 // contents; a failed insert after clear leaves it empty.
                 db.clear();
-                int cnt = db.insertRecordsArray(l);
-                return cnt;
+                return db.insertRecordsArray(l);
             }
             catch (Exception exc)
             {
@@ -78,8 +77,7 @@ namespace db_client_new.LocalDB
             {
                 Record r = JsonConvert.DeserializeObject<Record>(jsonRecord);
 
-                int res = db.insertRecord(r);
-                return res;
+                return db.insertRecord(r);
             }
             catch (Exception exc)
             {
@@ -95,8 +93,7 @@ namespace db_client_new.LocalDB
             {
                 Record r = JsonConvert.DeserializeObject<Record>(jsonRecord);
 
-                int res = db.updateRecord(r);
-                return res;
+                return db.updateRecord(r);
             }
             catch (Exception exc)
             {
@@ -108,8 +105,7 @@ namespace db_client_new.LocalDB
         {
             try
             {
-                int res = db.deleteRecord(id);
-                return res;
+                return db.deleteRecord(id);
             }
             catch (Exception exc)
             {

@@ -107,12 +107,11 @@ namespace db_client_new.LocalDB
                     // Two conditions give "(a like ?) OR (b like ?)"; only the last one gets no
                     // trailing OR.
                     for (int i = 0; i < conditions.Count; i++) {
-                        string tmp = conditions[i];
                         if (i < conditions.Count - 1) {
-                            where = where + tmp + " OR ";
+                            where = where + conditions[i] + " OR ";
                         }
                         else {
-                            where += tmp;
+                            where += conditions[i];
                         }
                     }
                     where = where != "" ? " WHERE " + where : "";

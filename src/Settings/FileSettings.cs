@@ -129,8 +129,7 @@ namespace db_client_new.Settings
             try {
                 // "default" only makes int.Parse fail for a missing key. Both a missing key and a
                 // non-integer value yield defaultValue.
-                int value = int.Parse(getStringValue(key, "default"));
-                return value;
+                return int.Parse(getStringValue(key, "default"));
             }
             catch {
                 return defaultValue;
