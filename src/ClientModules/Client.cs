@@ -234,7 +234,7 @@ namespace db_client_new.ClientModules
                 networkStream = tcpClient.GetStream();
                 streamReader = new StreamReader(networkStream);
                 streamWriter = new StreamWriter(networkStream);
-                int strmCounter = 0;
+                int tickCounter = 0;
                 // A null here, from a closed stream, throws and lands in the outer catch as a lost
                 // connection.
                 string okStr = streamReader.ReadLine();
@@ -242,11 +242,11 @@ namespace db_client_new.ClientModules
                 while (true)
                 {
                     Thread.Sleep(100);
-                    strmCounter++;
+                    tickCounter++;
                     // 30 ticks of 100 ms means the socket is checked about every 3 seconds.
-                    if (strmCounter > 30)
+                    if (tickCounter > 30)
                     {
-                        strmCounter = 0;
+                        tickCounter = 0;
                         if (!tcpClient.Client.IsConnected())
                         {
                             fireOnLoseConnect(currentCommand);
@@ -274,12 +274,12 @@ namespace db_client_new.ClientModules
                                     // through to the Dequeue below, so it is dropped.
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
-                                    string serverAnswer3 = streamReader.ReadLine();
+                                    string serverAnswer = streamReader.ReadLine();
                                     // A reply that fails to parse is ignored and the table is left
                                     // as it was.
                                     try
                                     {
-                                        m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer3));
+                                        m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer));
                                     }
                                     catch (Exception exc)
                                     {
@@ -292,10 +292,10 @@ namespace db_client_new.ClientModules
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
-                                    string serverAnswer3 = streamReader.ReadLine();
+                                    string serverAnswer = streamReader.ReadLine();
                                     try
                                     {
-                                        m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer3));
+                                        m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer));
 
                                     }
                                     catch (Exception exc)
@@ -309,10 +309,10 @@ namespace db_client_new.ClientModules
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
-                                    string serverAnswer3 = streamReader.ReadLine();
+                                    string serverAnswer = streamReader.ReadLine();
                                     try
                                     {
-                                        m.fillCache(serverAnswer3);
+                                        m.fillCache(serverAnswer);
 
                                     }
                                     catch (Exception exc)
@@ -326,7 +326,7 @@ namespace db_client_new.ClientModules
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
-                                    string serverAnswer4 = streamReader.ReadLine();
+                                    string serverAnswer = streamReader.ReadLine();
                                     // The server's reply is always read so the stream stays in
                                     // step; the user only sees the result if it arrives within 10
                                     // seconds of queueing.
@@ -336,7 +336,7 @@ namespace db_client_new.ClientModules
                                         {
                                             // The server answers with a count of affected rows;
                                             // anything above 0 means success.
-                                            if (int.Parse(serverAnswer4) > 0)
+                                            if (int.Parse(serverAnswer) > 0)
                                             {
                                                 v.showInfoMessage("Запись добавлена");
                                                 m.insertToCache(JsonConvert.SerializeObject(currentCommand.Obj));
@@ -360,12 +360,12 @@ namespace db_client_new.ClientModules
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
-                                    string serverAnswer4 = streamReader.ReadLine();
+                                    string serverAnswer = streamReader.ReadLine();
                                     if ((DateTime.Now - currentCommand.Created).TotalSeconds < 10)
                                     {
                                         try
                                         {
-                                            if (int.Parse(serverAnswer4) > 0)
+                                            if (int.Parse(serverAnswer) > 0)
                                             {
                                                 v.showInfoMessage("Запись обновлена");
                                                 m.updateCache(JsonConvert.SerializeObject(currentCommand.Obj));
@@ -392,12 +392,12 @@ namespace db_client_new.ClientModules
                                 {
                                     if (currentCommand.isDeprecate()) break;
                                     sendMessage(currentCommand.Statements, streamWriter);
-                                    string serverAnswer4 = streamReader.ReadLine();
+                                    string serverAnswer = streamReader.ReadLine();
                                     if ((DateTime.Now - currentCommand.Created).TotalSeconds < 10)
                                     {
                                         try
                                         {
-                                            if (int.Parse(serverAnswer4) > 0)
+                                            if (int.Parse(serverAnswer) > 0)
                                             {
                                                 v.showInfoMessage("Запись удалена");
                                                 m.deleteFromCache(JsonConvert.SerializeObject(currentCommand.Obj));

@@ -10,7 +10,7 @@ namespace db_client_new.ClientModules
     public class ConnectManager
     {
 
-        private bool connect = false;
+        private bool connected = false;
         private bool started = false;
 
         public delegate void OnConnectedEvent();
@@ -47,7 +47,7 @@ namespace db_client_new.ClientModules
 
         void client_onLoseConnect(Commands.Command com)
         {
-            connect = false;
+            connected = false;
             fireOnDisconnected();
             // Restarts the retry loop; start does nothing if a loop is already running or the
             // client is connected.
@@ -56,7 +56,7 @@ namespace db_client_new.ClientModules
 
         void client_onConnected()
         {
-            connect = true;
+            connected = true;
             fireOnConnected();
         }
 
@@ -69,7 +69,7 @@ namespace db_client_new.ClientModules
         {
             // started is set before the loop is queued, so a second quick call queues none, and a
             // stop before the loop begins holds.
-            if (connect || started) return;
+            if (connected || started) return;
             started = true;
             ThreadPool.QueueUserWorkItem(loop, client);
         }
@@ -81,7 +81,7 @@ namespace db_client_new.ClientModules
 
         private void loop(object o)
         {
-            while (!connect && started)
+            while (!connected && started)
             {
                 fireOnConnect();
                 Ping ping = new Ping();
@@ -98,7 +98,7 @@ namespace db_client_new.ClientModules
                 counterSleep = 0;
                 if (reply.Status == IPStatus.Success)
                 {
-                    // connect only opens the socket; connect becomes true once the client raises
+                    // connect only opens the socket; connected becomes true once the client raises
                     // onConnected after the server's "ok".
                     client.connect();
                 }

@@ -7,7 +7,7 @@ namespace db_client_new.Settings
     /// </summary>
     public interface ISettings
     {
-        int getIntValue(String key,int defautValue);
+        int getIntValue(String key,int defaultValue);
         String getStringValue(String key, String defaultValue);
     }
 }
