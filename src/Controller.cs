@@ -118,7 +118,7 @@ namespace db_client_new
                 try {
                     r.Id = int.Parse(data[P_ID]);
                 }
-                catch (Exception e1) {
+                catch (Exception) {
                     v.showErrorMessage("Идентификатор должен быть числом");
                     return null;
                 }

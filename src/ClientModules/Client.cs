@@ -281,7 +281,7 @@ namespace db_client_new.ClientModules
                                     {
                                         m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer));
                                     }
-                                    catch (Exception exc)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -298,7 +298,7 @@ namespace db_client_new.ClientModules
                                         m.fillViewTable(JsonConvert.DeserializeObject<List<Record>>(serverAnswer));
 
                                     }
-                                    catch (Exception exc)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -315,7 +315,7 @@ namespace db_client_new.ClientModules
                                         m.fillCache(serverAnswer);
 
                                     }
-                                    catch (Exception exc)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -436,7 +436,7 @@ namespace db_client_new.ClientModules
                     }
                 }
             }
-            catch (Exception exp)
+            catch (Exception)
             {
                 fireOnLoseConnect(currentCommand);
             }

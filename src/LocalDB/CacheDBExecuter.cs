@@ -64,7 +64,7 @@ namespace db_client_new.LocalDB
                 db.clear();
                 return db.insertRecordsArray(l);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // 0 stands for both a failure and an empty dump.
                 return 0;
@@ -79,7 +79,7 @@ namespace db_client_new.LocalDB
 
                 return db.insertRecord(r);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // Any exception, from parsing or from the store, gives 0, the same as a zero row
                 // count.
@@ -95,7 +95,7 @@ namespace db_client_new.LocalDB
 
                 return db.updateRecord(r);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return 0;
             }
@@ -107,7 +107,7 @@ namespace db_client_new.LocalDB
             {
                 return db.deleteRecord(id);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 return 0;
             }

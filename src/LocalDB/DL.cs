@@ -58,7 +58,7 @@ namespace db_client_new.LocalDB
                         }
                     }
                 }
-                catch (Exception e1) { return null; }
+                catch (Exception) { return null; }
             }
             return records;
         }
@@ -136,7 +136,7 @@ namespace db_client_new.LocalDB
                         }
                     }
                 }
-                catch (Exception e1) { return null; }
+                catch (Exception) { return null; }
             }
             return records;
         }
@@ -160,7 +160,7 @@ namespace db_client_new.LocalDB
                     c.Parameters.AddWithValue("?", r.Otryad ?? "");
                     return c.ExecuteNonQuery();
                 }
-                catch (Exception e1) {
+                catch (Exception) {
                     return 0;
                 }
             }
@@ -181,7 +181,7 @@ namespace db_client_new.LocalDB
                     c.Parameters.AddWithValue("?", r.Id);
                     return c.ExecuteNonQuery();
                 }
-                catch (Exception e1) {
+                catch (Exception) {
                     return 0;
                 }
             }
@@ -230,11 +230,11 @@ namespace db_client_new.LocalDB
                     transaction.Commit();
                     return records.Count;
                 }
-                catch (Exception ee) {
+                catch (Exception) {
                     // Rollback can throw too; that exception is swallowed, so the method still
                     // returns 0.
                     try { transaction.Rollback(); }
-                    catch (Exception xr) { };
+                    catch (Exception) { };
                     return 0;
                 }
             }
@@ -250,7 +250,7 @@ namespace db_client_new.LocalDB
                     // empty table gives false, the same as a failure.
                     if (c.ExecuteNonQuery() > 0) return true; return false;
                 }
-                catch (Exception e1) {
+                catch (Exception) {
                     return false;
                 }
             }

@@ -39,7 +39,7 @@ namespace db_client_new.Settings
             }
             else {
                 try { File.Create(fileName).Dispose(); }
-                catch (Exception e2) { }
+                catch (Exception) { }
             }
         }
 
